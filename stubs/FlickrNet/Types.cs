@@ -49,8 +49,8 @@ namespace FlickrNet
     {
         public string UserId;
         public string Tags;
-        public int PerPage = 100;
-        public int Page = 1;
+        public int PerPage;
+        public int Page;
         public PhotoSearchSortOrder SortOrder;
 
         public PhotoSearchOptions() { }
