@@ -93,11 +93,11 @@ namespace Obvibex
                 {
                     if (pset.PhotosetId == id)
                     {
-                        myOut += "|" + pset.PhotosetId + "|SELECTED|" + pset.Title;
+                        myOut += "|" + pset.PhotosetId + "|SELECTED|" + pset.Title.Replace('|', '!');
                     }
                     else
                     {
-                        myOut += "|" + pset.PhotosetId + "|NOTSELECTED|" + pset.Title;
+                        myOut += "|" + pset.PhotosetId + "|NOTSELECTED|" + pset.Title.Replace('|', '!');
                     }
                 }
             }
@@ -279,7 +279,7 @@ namespace Obvibex
                         }
                     }
                 }
-                return myPhotos[0].PhotoId;
+                return myPhotos.Length > 0 ? myPhotos[0].PhotoId + "|" + page : myOut;
             }
             catch (FlickrException ex)
             {
@@ -324,7 +324,7 @@ namespace Obvibex
                         }
                     }
                 }
-                return myPhotos[0].PhotoId;
+                return myPhotos.Length > 0 ? myPhotos[0].PhotoId + "|" + page : myOut;
             }
             catch (FlickrException ex)
             {
@@ -394,7 +394,7 @@ namespace Obvibex
                         }
                     }
                 }
-                return myPhotos[0].PhotoId;
+                return myPhotos.Length > 0 ? myPhotos[0].PhotoId + "|" + page : myOut;
             }
             catch (FlickrException ex)
             {
@@ -437,7 +437,7 @@ namespace Obvibex
                         }
                     }
                 }
-                return myPhotos[0].PhotoId;
+                return myPhotos.Length > 0 ? myPhotos[0].PhotoId + "|" + page : myOut;
             }
             catch (FlickrException ex)
             {
@@ -950,17 +950,19 @@ namespace Obvibex
                     }
                     else
                     {
-                        System.Diagnostics.EventLog.WriteEntry("FlickrMCE", "items not found");
                         myOut = 25;
                         RegistryKey rKey = Registry.CurrentUser.CreateSubKey(Subkey);
                         rKey.SetValue("ItemsPerPage", myOut);
+                        rKey.Close();
+                        System.Diagnostics.EventLog.WriteEntry("FlickrMCE", "items not found");
 
                     }
                 }
             }
             catch (Exception ex)
             {
-                System.Diagnostics.EventLog.WriteEntry("FlickrMCE", "items err" + ex.StackTrace);
+                try { System.Diagnostics.EventLog.WriteEntry("FlickrMCE", "items err" + ex.StackTrace); }
+                catch (Exception) { }
             }
             return myOut;
 
@@ -981,9 +983,11 @@ namespace Obvibex
                     {
                         Subkey = "SOFTWARE\\Obvibex";
                         RegistryKey rKey = Registry.CurrentUser.CreateSubKey(Subkey);
+                        rKey.Close();
                         Subkey = "SOFTWARE\\Obvibex\\FlickrMCE";
                         RegistryKey fKey = Registry.CurrentUser.CreateSubKey(Subkey);
                         fKey.SetValue("AuthKey", Value);
+                        fKey.Close();
 
                     }
                 }

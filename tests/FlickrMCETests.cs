@@ -71,6 +71,19 @@ public class FlickrMCETests
         Assert.Equal(25, flickrMCE.getItemsPerPage());
         using (RegistryKey key = Registry.CurrentUser.OpenSubKey(Subkey))
             Assert.Equal(25, key.GetValue("ItemsPerPage"));
+        // An event source that cannot be registered: Mono's file event log in a folder that cannot be made.
+        Registry.CurrentUser.DeleteSubKeyTree("SOFTWARE\\Obvibex");
+        Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:/proc/flickrmce");
+        try
+        {
+            Assert.StartsWith("1001|", flickrMCE.getTagPhotos(Token, "sea", 1));
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(Subkey))
+                Assert.Equal(25, key.GetValue("ItemsPerPage"));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", null);
+        }
     }
 
     [Fact]
