@@ -847,7 +847,7 @@ namespace Obvibex
             try
             {
                 PhotoInfo myPhoto = myFlickr.PhotosGetInfo(photoId);
-                if(myPhoto.Location.Accuracy.ToString() != "Dorian")
+                if(myPhoto.Location.Accuracy.ToString() != "None")
                     myOut = "TRUE";
 
             }
@@ -865,7 +865,7 @@ namespace Obvibex
             try
             {
                 PhotoInfo myPhoto = myFlickr.PhotosGetInfo(photoId);
-                if (myPhoto.Location.Accuracy.ToString() != "Dorian")
+                if (myPhoto.Location.Accuracy.ToString() != "None")
                     myOut = myPhoto.Location.Longitude.ToString() + "|" + myPhoto.Location.Latitude.ToString();
 
             }

@@ -242,7 +242,7 @@ namespace FlickrNet
             if (photo.Attribute("accuracy") != null)
             {
                 info.Location = new Location();
-                info.Location.Accuracy = (int)photo.Attribute("accuracy");
+                info.Location.Accuracy = (GeoAccuracy)(int)photo.Attribute("accuracy");
                 info.Location.Latitude = (double)photo.Attribute("latitude");
                 info.Location.Longitude = (double)photo.Attribute("longitude");
             }

@@ -11,6 +11,9 @@ namespace FlickrNet
 
     public enum PhotoSearchExtras { All }
 
+    // Flickr's accuracy levels, from 1 (world) to 16 (street); None when the place has no level.
+    public enum GeoAccuracy { None = 0, World = 1, Country = 3, Region = 6, City = 11, Street = 16 }
+
     public class FlickrException : Exception
     {
         public FlickrException(string message) : base(message) { }
@@ -120,7 +123,7 @@ namespace FlickrNet
 
     public class Location
     {
-        public int Accuracy;
+        public GeoAccuracy Accuracy;
         public double Latitude;
         public double Longitude;
     }
