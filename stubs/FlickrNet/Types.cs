@@ -11,8 +11,8 @@ namespace FlickrNet
 
     public enum PhotoSearchExtras { All }
 
-    // Flickr's accuracy levels, from 1 (world) to 16 (street); None when the place has no level.
-    public enum GeoAccuracy { None = 0, World = 1, Country = 3, Region = 6, City = 11, Street = 16 }
+    // Flickr's accuracy level of a place, 1 (world) to 16 (street); None when it has no level.
+    public enum GeoAccuracy { None = 0 }
 
     public class FlickrException : Exception
     {
